@@ -78,8 +78,7 @@ namespace DriverDock
         private async void LoadDriversAsync()
         {
             ShowStatus(LocManager.Instance["status_scanning"]);
-            var found = await System.Threading.Tasks.Task.Run(() => DriverEnumerator.Scan());
-            _drivers = found;
+            _drivers = await System.Threading.Tasks.Task.Run(() => DriverEnumerator.Scan());
             lstDrivers.ItemsSource = _drivers;
             txtFound.Text = string.Format(LocManager.Instance["drivers_found"], _drivers.Count);
             RefreshCategoryLabels(_catBoxes, _drivers);
